@@ -1,0 +1,13 @@
+using System;
+
+
+
+namespace DORRENO.CALTANOR.Common.Licensing.Annotations
+
+{
+
+	[AttributeUsage(AttributeTargets.Method)]
+
+	public sealed class NotifyPropertyChangedInvocatorAttribute : Attribute { }
+
+}
