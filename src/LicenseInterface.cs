@@ -38,7 +38,7 @@ namespace DORRENO.CALTANOR.Common.Licensing
 
         // ReSharper disable InconsistentNaming
 
-        private const string _receiver = "https://www.licensing.example/appres/lic/CaltanorLicenseModule.php";
+        private readonly string _receiver = Environment.GetEnvironmentVariable("LICENSE_SERVER_URL") ?? "https://www.licensing.example/appres/lic/CaltanorLicenseModule.php";
 
         private const string _v = "REPLACE_WITH_SERVER_ACCESS_KEY";
 
