@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -37,17 +36,6 @@ namespace DORRENO.CALTANOR.Common.Licensing.Tests
             return "http://127.0.0.1:" + port + "/";
         }
 
-        private static CaltanorLicense NewLicense()
-        {
-            return new CaltanorLicense
-            {
-                Email = "user@example.com",
-                Quantity = 1,
-                Expiration = new DateTime(2030, 5, 17),
-                SoftwareCodes = new List<string> { "SW1" }
-            };
-        }
-
         [Fact]
         public void OnlineActivationShowsTheServersRefusal()
         {
@@ -72,7 +60,7 @@ namespace DORRENO.CALTANOR.Common.Licensing.Tests
         public async Task VendorCallsGetTheServersRefusal()
         {
             var licensing = new LicenseInterface();
-            var license = NewLicense();
+            var license = LocalCacheTests.NewLicense();
 
             var generated = await licensing.GenerateLicensesAsync(1, new[] { "SW1" }, new[] { "a@example.com", "b@example.com" }, license.Expiration);
             Assert.Equal(2, generated.Count);

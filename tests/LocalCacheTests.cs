@@ -17,7 +17,7 @@ namespace DORRENO.CALTANOR.Common.Licensing.Tests
             _interface.DeleteAllLocal();
         }
 
-        private static CaltanorLicense NewLicense()
+        internal static CaltanorLicense NewLicense()
         {
             return new CaltanorLicense
             {
