@@ -23,7 +23,7 @@ namespace DORRENO.CALTANOR.Common.Licensing
         private string _productImage;
 
 
-        private int _remianingDays;
+        private int _remainingDays;
 
 
 
@@ -43,15 +43,15 @@ namespace DORRENO.CALTANOR.Common.Licensing
 
         {
 
-            get { return _remianingDays; }
+            get { return _remainingDays; }
 
             set
 
             {
 
-                if (_remianingDays == value) return;
+                if (_remainingDays == value) return;
 
-                _remianingDays = value;
+                _remainingDays = value;
 
                 OnPropertyChanged("RemainingDays");
 
