@@ -354,13 +354,9 @@ namespace DORRENO.CALTANOR.Common.Licensing
 
                 {
 
-                    var result =
-
-                    JsonConvert.DeserializeObject<LicenseResult>(
+                    return JsonConvert.DeserializeObject<LicenseResult>(
 
                         Encoding.UTF8.GetString(_client.UploadValues(_receiver, vals)));
-
-                    return result;
 
                 }
 
@@ -455,13 +451,9 @@ namespace DORRENO.CALTANOR.Common.Licensing
                 {
                     _client.Headers.Add("user-agent", "CaltanorLicenseModule " + typeof(LicenseInterface).Assembly.GetName().Version);
 
-                    var result =
-
-                    JsonConvert.DeserializeObject<LicenseResult>(
+                    return JsonConvert.DeserializeObject<LicenseResult>(
 
                         Encoding.UTF8.GetString(_client.UploadValues(_receiver, vals)));
-
-                    return result;
 
                 }
 
@@ -529,13 +521,9 @@ namespace DORRENO.CALTANOR.Common.Licensing
 
                 {
 
-                    var result =
-
-                    JsonConvert.DeserializeObject<LicenseResult>(
+                    return JsonConvert.DeserializeObject<LicenseResult>(
 
                         Encoding.UTF8.GetString(_client.UploadValues(_receiver, vals)));
-
-                    return result;
 
                 }
 

@@ -118,9 +118,7 @@ namespace DORRENO.CALTANOR.Common.Licensing
 
             if (File.Exists(filename)) File.Delete(filename);
 
-            var data = GetEncryptedData(license, id, softwareCode);
-
-            File.WriteAllText(filename, data);
+            File.WriteAllText(filename, GetEncryptedData(license, id, softwareCode));
 
         }
 
